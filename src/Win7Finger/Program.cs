@@ -248,7 +248,7 @@ namespace Win7Finger
             Application.SetCompatibleTextRenderingDefault(false);
 
             System.Timers.Timer IBTime = new System.Timers.Timer(100);
-            IBTime.Elapsed += new ElapsedEventHandler(theout);
+            IBTime.Elapsed += new ElapsedEventHandler(IBTime_Elapsed);
             IBTime.AutoReset = true;
 
             eventLog1.Source = "PowerBIOSServer_Out";
@@ -286,7 +286,7 @@ namespace Win7Finger
             }
         }
 
-        private static void theout(Object source, ElapsedEventArgs e)
+        private static void IBTime_Elapsed(Object source, ElapsedEventArgs e)
         {
             show = !show;
             
