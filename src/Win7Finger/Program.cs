@@ -493,7 +493,6 @@ namespace Win7Finger
             {
                 info = SetupDiGetClassDevsW(ref guid, null, (IntPtr)0, DIGCF_ALLCLASSES);
                 CheckError("SetupDiGetClassDevs", -1);
-                string friendlyName = "";
                 SP_DEVINFO_DATA data = new SP_DEVINFO_DATA();
                 data.cbSize = (uint)Marshal.SizeOf(data);
 
@@ -503,12 +502,10 @@ namespace Win7Finger
                     var error = Marshal.GetLastWin32Error();
 
                     if (error == ERROR_NO_MORE_ITEMS) break;
-                    friendlyName = "";
-                    friendlyName = data.devInst.ToString();
-                    friendlyName = GetStringPropertyForDevice(info, data, (UInt32)SPDRP.SPDRP_HARDWAREID);
-                    if ((friendlyName != null))
+                    string hardwareId = GetStringPropertyForDevice(info, data, (UInt32)SPDRP.SPDRP_HARDWAREID);
+                    if (hardwareId != null)
                     {
-                        if (friendlyName.Contains(HW_ID))
+                        if (hardwareId.Contains(HW_ID))
                         {
                             var header = new SP_CLASSINSTALL_HEADER();
                             header.cbSize = (uint)Marshal.SizeOf(header);
@@ -521,7 +518,6 @@ namespace Win7Finger
                             SetupDiSetClassInstallParams(info, ref data, ref parameters, (uint)Marshal.SizeOf(parameters));
                             CheckError("SetupDiSetClassInstallParams", -1);
                             SetupDiChangeState(info, ref data);
-                            var error1 = Marshal.GetLastWin32Error();
                             CheckError("SetupDiChangeState", -1);
                             return;
                         }
