@@ -316,7 +316,7 @@ namespace Win7Finger
             try
             {
 
-                info = SetupDiGetClassDevsW(ref guid, null, (IntPtr)0, DIGCF_ALLCLASSES);
+                info = SetupDiGetClassDevsW(ref guid, null, IntPtr.Zero, DIGCF_ALLCLASSES);
                 CheckError("SetupDiGetClassDevs", -1);
 
                 SP_DEVINFO_DATA data = new SP_DEVINFO_DATA();
@@ -359,7 +359,7 @@ namespace Win7Finger
             }
             finally
             {
-                if (info != (IntPtr)0) SetupDiDestroyDeviceInfoList(info);
+                if (info != IntPtr.Zero) SetupDiDestroyDeviceInfoList(info);
 
             }
 
@@ -379,7 +379,7 @@ namespace Win7Finger
             try
             {
 
-                info = SetupDiGetClassDevsW(ref guid, null, (IntPtr)0, DIGCF_ALLCLASSES);
+                info = SetupDiGetClassDevsW(ref guid, null, IntPtr.Zero, DIGCF_ALLCLASSES);
                 CheckError("SetupDiGetClassDevs", -1);
 
                 SP_DEVINFO_DATA data = new SP_DEVINFO_DATA();
@@ -420,7 +420,7 @@ namespace Win7Finger
             }
             finally
             {
-                if (info != (IntPtr)0) SetupDiDestroyDeviceInfoList(info);
+                if (info != IntPtr.Zero) SetupDiDestroyDeviceInfoList(info);
 
             }
         }
@@ -444,7 +444,7 @@ namespace Win7Finger
             {
 
                 // get buffer
-                var blen = (UInt32)512;
+                uint blen = 512;
                 ptrBuf = Marshal.AllocHGlobal((int)blen);
                 uint requiredlength = 0;
 
@@ -461,7 +461,7 @@ namespace Win7Finger
             }
             finally
             {
-                if (ptrBuf != (IntPtr)0) Marshal.FreeHGlobal(ptrBuf);
+                if (ptrBuf != IntPtr.Zero) Marshal.FreeHGlobal(ptrBuf);
             }
 
         }
@@ -491,7 +491,7 @@ namespace Win7Finger
             IntPtr info = IntPtr.Zero;
             try
             {
-                info = SetupDiGetClassDevsW(ref guid, null, (IntPtr)0, DIGCF_ALLCLASSES);
+                info = SetupDiGetClassDevsW(ref guid, null, IntPtr.Zero, DIGCF_ALLCLASSES);
                 CheckError("SetupDiGetClassDevs", -1);
                 SP_DEVINFO_DATA data = new SP_DEVINFO_DATA();
                 data.cbSize = (uint)Marshal.SizeOf(data);
@@ -530,7 +530,7 @@ namespace Win7Finger
             }
             finally
             {
-                if (info != (IntPtr)0) SetupDiDestroyDeviceInfoList(info);
+                if (info != IntPtr.Zero) SetupDiDestroyDeviceInfoList(info);
 
             }
 
